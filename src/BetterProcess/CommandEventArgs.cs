@@ -1,0 +1,16 @@
+/*
+ * Event data that carries a single text Message for a handler.
+ */
+using System;
+
+namespace BetterProcess
+{
+	public class CommandEventArgs : EventArgs
+	{
+		public string Message
+		{
+			get;
+			set;
+		}
+	}
+}
