@@ -37,6 +37,69 @@ public class ConverterFormTests : IDisposable
 		return (T)typeof(rentelix).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 	}
 
+	private static void PumpUntil(Func<bool> condition)
+	{
+		DateTime end = DateTime.Now.AddSeconds(60);
+		while (!condition())
+		{
+			Assert.True(DateTime.Now < end, "timed out");
+			Application.DoEvents();
+			Thread.Sleep(20);
+		}
+	}
+
+	private static Form OpenForm(string title)
+	{
+		try
+		{
+			return Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == title);
+		}
+		catch (InvalidOperationException)
+		{
+			return null; // a form opened on another thread while the list was read
+		}
+	}
+
+	/// <summary>Browse picks a copy of the sample log; Convert starts the run.</summary>
+	private string Convert(string sample)
+	{
+		string log = Path.Combine(folder, sample);
+		File.Copy(Path.Combine("data", sample), log);
+		System.Windows.Forms.Timer answerDialog = new System.Windows.Forms.Timer { Interval = 200 };
+		answerDialog.Tick += (s, e) =>
+		{
+			Form dialog = OpenForm("Browse Quadatix Binary Files");
+			if (dialog == null)
+				return;
+			answerDialog.Stop();
+			dialog.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.Text == "").Text = log;
+			dialog.Controls.OfType<Button>().First(b => b.Text == "Open").PerformClick();
+		};
+		answerDialog.Start();
+		Control<Button>("BrowseButton").PerformClick();
+		Assert.Equal(log, Control<TextBox>("textBox1").Text);
+		Assert.True(Control<Button>("ConvertButton").Enabled);
+		Control<Button>("ConvertButton").PerformClick();
+		return log;
+	}
+
+	/// <summary>Waits for the box that ends the run, clicks one of its buttons and returns all of them.</summary>
+	private string[] Answer(string button)
+	{
+		Form box = null;
+		PumpUntil(() => (box = OpenForm("Conversion Successful")) != null);
+		Button[] buttons = box.Controls.OfType<Button>().ToArray();
+		box.Invoke((MethodInvoker)(() => buttons.First(b => b.Text == button).PerformClick()));
+		PumpUntil(() => Control<Button>("ConvertButton").Enabled);
+		return buttons.Select(b => b.Text).ToArray();
+	}
+
+	/// <summary>The trimmed values of the header lines with this label.</summary>
+	private static string[] Values(string[] lines, string label)
+	{
+		return lines.Where(l => l.Length > 60 && l.Substring(60).Trim() == label).Select(l => l.Substring(0, 60).Trim()).ToArray();
+	}
+
 	[Fact]
 	public void StartWritesTheConvertersAndClosingRemovesThem()
 	{
@@ -48,5 +111,42 @@ public class ConverterFormTests : IDisposable
 		Assert.False(Control<ProgressBar>("progressBar1").Visible);
 		form.Close();
 		Assert.False(File.Exists(hemi2rnx) || File.Exists(convbin));
+	}
+
+	[Fact]
+	public void StaticType17IsConvertedAndYesOpensTheOutputFolder()
+	{
+		string explorerBin = Path.Combine(folder, "bin");
+		Directory.CreateDirectory(explorerBin);
+		File.WriteAllText(Path.Combine(explorerBin, "explorer"), "#!/bin/sh\necho \"$1\" > \"$(dirname \"$0\")/opened\"\n");
+		System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(explorerBin, "explorer")).WaitForExit();
+		string path = Environment.GetEnvironmentVariable("PATH");
+		Environment.SetEnvironmentVariable("PATH", explorerBin + ":" + path);
+		try
+		{
+			Convert("static17.bin");
+			Assert.Equal(new[] { "Yes", "No" }, Answer("Yes"));
+			PumpUntil(() => File.Exists(Path.Combine(explorerBin, "opened")));
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("PATH", path);
+		}
+		Assert.Equal(folder, File.ReadAllText(Path.Combine(explorerBin, "opened")).Trim());
+
+		string[] lines = File.ReadAllLines(Path.Combine(folder, "static17.21O"));
+		Assert.StartsWith("TalbeRo_0.1", lines[2]);
+		Assert.Equal("static_point                                                MARKER NAME", lines[3]);
+		Assert.Equal("-2850079.089    4655701.996    3287769.637                  APPROX POSITION XYZ", lines[8]);
+		Assert.Equal("        1.520        0.0000        0.0000                   ANTENNA: DELTA H/E/N", lines[9]);
+		Assert.Equal(20, lines.Count(l => l.StartsWith("> 2021 02 28 15 5")));
+	}
+
+	[Fact]
+	public void StaticType117OnlyWarns()
+	{
+		Convert("static117.bin");
+		Assert.Equal(new[] { "OK" }, Answer("OK"));
+		Assert.Equal(new[] { "static117.bin" }, Directory.GetFiles(folder).Select(Path.GetFileName));
 	}
 }
