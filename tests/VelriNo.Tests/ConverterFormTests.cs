@@ -83,11 +83,17 @@ public class ConverterFormTests : IDisposable
 		return log;
 	}
 
-	/// <summary>Waits for the box that ends the run, clicks one of its buttons and returns all of them.</summary>
-	private string[] Answer(string button)
+	/// <summary>Waits for the box that ends the run.</summary>
+	private static Form MessageBoxShown()
 	{
 		Form box = null;
 		PumpUntil(() => (box = OpenForm("Conversion Successful")) != null);
+		return box;
+	}
+
+	/// <summary>Clicks one of the box's buttons, waits for the controls to come back and returns all the buttons.</summary>
+	private string[] Answer(Form box, string button)
+	{
 		Button[] buttons = box.Controls.OfType<Button>().ToArray();
 		box.Invoke((MethodInvoker)(() => buttons.First(b => b.Text == button).PerformClick()));
 		PumpUntil(() => Control<Button>("ConvertButton").Enabled);
@@ -121,11 +127,15 @@ public class ConverterFormTests : IDisposable
 		File.WriteAllText(Path.Combine(explorerBin, "explorer"), "#!/bin/sh\necho \"$1\" > \"$(dirname \"$0\")/opened\"\n");
 		System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(explorerBin, "explorer")).WaitForExit();
 		string path = Environment.GetEnvironmentVariable("PATH");
+		string[] lines;
 		Environment.SetEnvironmentVariable("PATH", explorerBin + ":" + path);
 		try
 		{
 			Convert("static17.bin");
-			Assert.Equal(new[] { "Yes", "No" }, Answer("Yes"));
+			Form question = MessageBoxShown();
+			// The output is complete once the question is asked.
+			lines = File.ReadAllLines(Path.Combine(folder, "static17.21O"));
+			Assert.Equal(new[] { "Yes", "No" }, Answer(question, "Yes"));
 			PumpUntil(() => File.Exists(Path.Combine(explorerBin, "opened")));
 		}
 		finally
@@ -134,7 +144,6 @@ public class ConverterFormTests : IDisposable
 		}
 		Assert.Equal(folder, File.ReadAllText(Path.Combine(explorerBin, "opened")).Trim());
 
-		string[] lines = File.ReadAllLines(Path.Combine(folder, "static17.21O"));
 		Assert.StartsWith("TalbeRo_0.1", lines[2]);
 		Assert.Equal("static_point                                                MARKER NAME", lines[3]);
 		Assert.Equal("-2850079.089    4655701.996    3287769.637                  APPROX POSITION XYZ", lines[8]);
@@ -146,7 +155,7 @@ public class ConverterFormTests : IDisposable
 	public void StaticType117OnlyWarns()
 	{
 		Convert("static117.bin");
-		Assert.Equal(new[] { "OK" }, Answer("OK"));
+		Assert.Equal(new[] { "OK" }, Answer(MessageBoxShown(), "OK"));
 		Assert.Equal(new[] { "static117.bin" }, Directory.GetFiles(folder).Select(Path.GetFileName));
 	}
 }
