@@ -158,4 +158,36 @@ public class ConverterFormTests : IDisposable
 		Assert.Equal(new[] { "OK" }, Answer(MessageBoxShown(), "OK"));
 		Assert.Equal(new[] { "static117.bin" }, Directory.GetFiles(folder).Select(Path.GetFileName));
 	}
+
+	[Theory]
+	[InlineData("ppk17.bin", "G   16 C1C L1C D1C S1C C2Y L2Y D2Y S2Y C2X L2X D2X S2X C5Q  SYS / # / OBS TYPES")]
+	[InlineData("ppk117.bin", "format: NovAtel OEM6                                        COMMENT")]
+	public void TaggedLogIsMergedFromItsSegments(string sample, string headerLine)
+	{
+		string log = Convert(sample);
+		Assert.Equal(new[] { "Yes", "No" }, Answer(MessageBoxShown(), "No"));
+
+		string[] lines = File.ReadAllLines(Path.ChangeExtension(log, ".21O"));
+		Assert.Contains(headerLine, lines);
+		Assert.Equal(new[] { "P1", "P2" }, Values(lines, "MARKER NAME"));
+		Assert.Equal(new[] { "1", "2" }, Values(lines, "MARKER NUMBER"));
+		Assert.Equal(new[] { "-2850079.0892  4655701.9959  3287769.6371", "-2850093.8513    4655653.1188    3287826.8321" },
+			Values(lines, "APPROX POSITION XYZ"));
+		Assert.Equal(new[] { "1.500        0.0000        0.0000", "1.600        0.0000        0.0000" }, Values(lines, "ANTENNA: DELTA H/E/N"));
+		Assert.Equal(new[] { "2021    02    28    15    51   41.0000000     GPS" }, Values(lines, "TIME OF FIRST OBS"));
+		Assert.Equal(new[] { "2021    02    28    15    51   56.0000000     GPS" }, Values(lines, "TIME OF LAST OBS"));
+
+		// Epochs 0 to 15 in order, with a block before each segment after the first.
+		string[] records = lines.SkipWhile(l => !l.StartsWith(">")).Where(l => l.StartsWith(">")).ToArray();
+		string[] epochs = Enumerable.Range(41, 16).Select(s => "> 2021 02 28 15 51 " + s + ".0000000  0  6").ToArray();
+		string kinematic = ">                              2  1";
+		string newSite = ">                              3  5";
+		Assert.Equal(epochs.Take(4).Concat(new[] { kinematic }).Concat(epochs.Skip(4).Take(4)).Concat(new[] { newSite })
+			.Concat(epochs.Skip(8).Take(4)).Concat(new[] { kinematic }).Concat(epochs.Skip(12)),
+			records.Select(r => r.TrimEnd()));
+
+		// The four segments and their converted files are removed.
+		Assert.DoesNotContain(Enumerable.Range(1, 4).SelectMany(i => new[] { i + ".tmp", i + ".tmpr", i + ".obs" }),
+			f => File.Exists(Path.GetTempPath() + f));
+	}
 }
