@@ -164,6 +164,9 @@ public class ConverterFormTests : IDisposable
 	[InlineData("ppk117.bin", "format: NovAtel OEM6                                        COMMENT")]
 	public void TaggedLogIsMergedFromItsSegments(string sample, string headerLine)
 	{
+		string[] segmentFiles = Enumerable.Range(1, 4).SelectMany(i => new[] { ".tmp", ".tmpr", ".obs" }.Select(e => Path.GetTempPath() + i + e)).ToArray();
+		foreach (string file in segmentFiles)
+			File.Delete(file); // left by an earlier run that failed
 		string log = Convert(sample);
 		Assert.Equal(new[] { "Yes", "No" }, Answer(MessageBoxShown(), "No"));
 
@@ -187,7 +190,6 @@ public class ConverterFormTests : IDisposable
 			records.Select(r => r.TrimEnd()));
 
 		// The four segments and their converted files are removed.
-		Assert.DoesNotContain(Enumerable.Range(1, 4).SelectMany(i => new[] { i + ".tmp", i + ".tmpr", i + ".obs" }),
-			f => File.Exists(Path.GetTempPath() + f));
+		Assert.DoesNotContain(segmentFiles, File.Exists);
 	}
 }
