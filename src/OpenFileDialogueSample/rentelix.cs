@@ -229,14 +229,14 @@ namespace OpenFileDialogueSample
 		public static int GetRayBreak(int startIndex, byte[] bytes)
 		{
 			var length = bytes.Length;
-			for (var b = startIndex; b < length - 1; b++)
+			for (var b = startIndex; b < length - 4; b++)
 			{
 				if ((bytes[b] == '<' && bytes[b + 1] == 'R' && bytes[b + 2] == 'A' && bytes[b + 3] == 'Y' && bytes[b + 4] == 'S')
 					|| (bytes[b] == '<' && bytes[b + 1] == 'H' && bytes[b + 2] == 'R' && bytes[b + 3] == 'O' && bytes[b + 4] == 'S'))
 				{
-					// The closing '>' is looked for within 100 bytes of the '<'; a tag without one
-					// in that span only sets containsPpkMarkers.
-					for (int to = b + 4; to < b + 100; to++)
+					// The closing '>' is looked for within 100 bytes of the '<' and before the end
+					// of the log; a tag without one in that span only sets containsPpkMarkers.
+					for (int to = b + 4; to < b + 100 && to < length; to++)
 					{
 						if (bytes[to] == '>')
 						{
@@ -271,13 +271,17 @@ namespace OpenFileDialogueSample
 
 							// A stop tag turns the segment just written, the one since the
 							// previous tag, into a type 1 record holding the start tag's point
-							// data and this stop tag's position.
+							// data and this stop tag's position; a stop tag that comes first has
+							// no such segment.
 							if (pStr.StartsWith("<RAYSTP") || pStr.StartsWith("<HROSTP"))
 							{
 								rentelix.cRayStpInfo = GnssUtils.decodeRayStp(pStr, b, to);
-								splittedRawFileInfo.recordType = 1;
-								splittedRawFileInfo.rayStpInfo = rentelix.cRayStpInfo;
-								splittedRawFileInfo.rayStrInfo = rentelix.cRayStrInfo;
+								if (splittedRawFileInfo != null)
+								{
+									splittedRawFileInfo.recordType = 1;
+									splittedRawFileInfo.rayStpInfo = rentelix.cRayStpInfo;
+									splittedRawFileInfo.rayStrInfo = rentelix.cRayStrInfo;
+								}
 							}
 							// The next segment starts right after the '>'.
 							rentelix.nextPos = to + 1;
