@@ -162,7 +162,8 @@ namespace OpenFileDialogueSample
 
 
 			// Only types 17 and 117 start a conversion; the thread is a background one, so it does
-			// not keep the process alive after the form closes.
+			// not keep the process alive after the form closes. Any other type gives the controls
+			// back at once.
 			if (rawDataInfo.dataType.Equals("17") || rawDataInfo.dataType.Equals("117"))
 			{
 				new System.Threading.Thread(() =>
@@ -170,6 +171,10 @@ namespace OpenFileDialogueSample
 					System.Threading.Thread.CurrentThread.IsBackground = true;
 					this.process_input_file(rawDataInfo, inputFileFullPath, outputFileFullPath);
 				}).Start();
+			}
+			else
+			{
+				SetProgressBarVisibility(false);
 			}
 
 		}

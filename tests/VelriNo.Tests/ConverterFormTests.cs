@@ -7,6 +7,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using OpenFileDialogueSample;
@@ -65,6 +66,12 @@ public class ConverterFormTests : IDisposable
 	{
 		string log = Path.Combine(folder, sample);
 		File.Copy(Path.Combine("data", sample), log);
+		BrowseAndConvert(log);
+		return log;
+	}
+
+	private void BrowseAndConvert(string log)
+	{
 		System.Windows.Forms.Timer answerDialog = new System.Windows.Forms.Timer { Interval = 200 };
 		answerDialog.Tick += (s, e) =>
 		{
@@ -80,7 +87,6 @@ public class ConverterFormTests : IDisposable
 		Assert.Equal(log, Control<TextBox>("textBox1").Text);
 		Assert.True(Control<Button>("ConvertButton").Enabled);
 		Control<Button>("ConvertButton").PerformClick();
-		return log;
 	}
 
 	/// <summary>Waits for the box that ends the run.</summary>
@@ -157,6 +163,20 @@ public class ConverterFormTests : IDisposable
 		Convert("static117.bin");
 		Assert.Equal(new[] { "OK" }, Answer(MessageBoxShown(), "OK"));
 		Assert.Equal(new[] { "static117.bin" }, Directory.GetFiles(folder).Select(Path.GetFileName));
+	}
+
+	[Fact]
+	public void OtherDataTypeConvertsNothingAndGivesTheControlsBack()
+	{
+		string log = Path.Combine(folder, "type18.bin");
+		byte[] bytes = File.ReadAllBytes(Path.Combine("data", "static17.bin"));
+		bytes[Encoding.ASCII.GetString(bytes, 0, 200).IndexOf("Type:17") + 6] = (byte)'8';
+		File.WriteAllBytes(log, bytes);
+		BrowseAndConvert(log);
+		Assert.True(Control<Button>("ConvertButton").Enabled);
+		Assert.False(Control<ProgressBar>("progressBar1").Visible);
+		Assert.True(Control<CheckBox>("checkBox1").Enabled && Control<CheckBox>("checkBox6").Enabled);
+		Assert.Equal(new[] { log }, Directory.GetFiles(folder));
 	}
 
 	[Theory]
