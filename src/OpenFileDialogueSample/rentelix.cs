@@ -62,6 +62,7 @@ namespace OpenFileDialogueSample
 				exeFile.WriteByte((byte)manifestResourceStreamExe.ReadByte());
 			}
 			exeFile.Close();
+			manifestResourceStreamExe.Close();
 
 
 			Stream manifestResourceStreamConvbinExe = Assembly.GetExecutingAssembly().GetManifestResourceStream("VelriNo.convbin.exe");
@@ -71,6 +72,7 @@ namespace OpenFileDialogueSample
 				convbinFile.WriteByte((byte)manifestResourceStreamConvbinExe.ReadByte());
 			}
 			convbinFile.Close();
+			manifestResourceStreamConvbinExe.Close();
 
 			decimal test1;
 			if (Decimal.TryParse("6", out test1))

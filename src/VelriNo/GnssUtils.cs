@@ -141,7 +141,7 @@ namespace VelriNo
                 if (word.Contains("Hardware:"))
                 {
                     string[] arr = word.Split(':');
-                    rawDataInfo.firmware = arr[1];
+                    rawDataInfo.Hardware = arr[1];
                 }
                 if (word.Contains("Core:"))
                 {
@@ -459,42 +459,43 @@ namespace VelriNo
             string lastObsTime = GnssUtils.getLastObsTime(splittedRawFileInfoHolder.splited_raw_files);
             splittedRawFileInfoHolder.firstObsTime = firstObsTime;
             splittedRawFileInfoHolder.lastObsTim = lastObsTime;
-            StreamWriter tw = new StreamWriter(GnssUtils.getOutPutFileNameFullPath(splittedRawFileInfoHolder), false);
-
-            splittedRawFileInfoHolder.convertedFileFullPath = GnssUtils.getOutPutFileNameFullPath(splittedRawFileInfoHolder);
-
-            foreach (SplittedRawFileInfo splittedRawFileInfo in splittedRawFileInfoHolder.splited_raw_files)
+            using (StreamWriter tw = new StreamWriter(GnssUtils.getOutPutFileNameFullPath(splittedRawFileInfoHolder), false))
             {
 
-                if (splittedRawFileInfo.recordType == 1)
-                {
-                    if (splittedRawFileInfo.id == 1)
-                    {
-                        if (splittedRawFileInfoHolder.rawDataInfo.dataType == "17")
-                        {
-                            GnssUtils.writeHemiRinexHeader(tw, splittedRawFileInfoHolder);
-                        }
-                        if (splittedRawFileInfoHolder.rawDataInfo.dataType == "117")
-                        {
-                            GnssUtils.writeBynavRinexHeader(tw, splittedRawFileInfoHolder);
-                        }
+                splittedRawFileInfoHolder.convertedFileFullPath = GnssUtils.getOutPutFileNameFullPath(splittedRawFileInfoHolder);
 
-                    }
-                    else
-                    {
-                        GnssUtils.writeMarkerHeaderToStream(tw, splittedRawFileInfo);
-                    }
-                }
-                if (splittedRawFileInfo.recordType == 2)
+                foreach (SplittedRawFileInfo splittedRawFileInfo in splittedRawFileInfoHolder.splited_raw_files)
                 {
-                    writeKinematicHeaderToStream(tw);
+
+                    if (splittedRawFileInfo.recordType == 1)
+                    {
+                        if (splittedRawFileInfo.id == 1)
+                        {
+                            if (splittedRawFileInfoHolder.rawDataInfo.dataType == "17")
+                            {
+                                GnssUtils.writeHemiRinexHeader(tw, splittedRawFileInfoHolder);
+                            }
+                            if (splittedRawFileInfoHolder.rawDataInfo.dataType == "117")
+                            {
+                                GnssUtils.writeBynavRinexHeader(tw, splittedRawFileInfoHolder);
+                            }
+
+                        }
+                        else
+                        {
+                            GnssUtils.writeMarkerHeaderToStream(tw, splittedRawFileInfo);
+                        }
+                    }
+                    if (splittedRawFileInfo.recordType == 2)
+                    {
+                        writeKinematicHeaderToStream(tw);
+                    }
+                    string[] convertedFormatedFile = removeRinexFileHeader(splittedRawFileInfo.convertedFileName);
+                    GnssUtils.writeLinesToStream(tw, convertedFormatedFile);
+                    File.Delete(splittedRawFileInfo.convertedFileName);
+                    File.Delete(splittedRawFileInfo.rawFileName);
                 }
-                string[] convertedFormatedFile = removeRinexFileHeader(splittedRawFileInfo.convertedFileName);
-                GnssUtils.writeLinesToStream(tw, convertedFormatedFile);
-                File.Delete(splittedRawFileInfo.convertedFileName);
-                File.Delete(splittedRawFileInfo.rawFileName);
             }
-            tw.Close();
             return true;
         }
         public static T[] RemoveAt<T>(T[] array, int startIndex, int length)
