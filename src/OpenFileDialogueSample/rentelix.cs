@@ -30,7 +30,7 @@ namespace OpenFileDialogueSample
 		/// Count of segment files written so far; each new segment is named by this number, so the
 		/// first one is 1.tmp in the temp folder.
 		/// </summary>
-		private static int i = 0;
+		private static int segmentCount = 0;
 		/// <summary>
 		/// Set as soon as any start or stop tag is found, and it chooses between the kinematic and
 		/// the static conversion.
@@ -52,11 +52,11 @@ namespace OpenFileDialogueSample
 			InitializeComponent();
 			FormClosed += new FormClosedEventHandler(Form_FormClosed);
 			this.Text = "Quadatix Rinex Converter V0.6";
-			string fileName = System.IO.Path.GetTempPath();
+			string tempPath = System.IO.Path.GetTempPath();
 			// Copies each embedded executable into the temp folder one byte at a time, so both
 			// exist on disk while the form is open; Form_FormClosed deletes them again.
 			Stream manifestResourceStreamExe = Assembly.GetExecutingAssembly().GetManifestResourceStream("VelriNo.Unis2Rnx0.1.4.exe");
-			FileStream exeFile = new FileStream(fileName + "hemi2rnx.exe", FileMode.OpenOrCreate);
+			FileStream exeFile = new FileStream(tempPath + "hemi2rnx.exe", FileMode.OpenOrCreate);
 			for (int i = 0; i < manifestResourceStreamExe.Length; i++)
 			{
 				exeFile.WriteByte((byte)manifestResourceStreamExe.ReadByte());
@@ -66,7 +66,7 @@ namespace OpenFileDialogueSample
 
 
 			Stream manifestResourceStreamConvbinExe = Assembly.GetExecutingAssembly().GetManifestResourceStream("VelriNo.convbin.exe");
-			FileStream convbinFile = new FileStream(fileName + "convbin.exe", FileMode.OpenOrCreate);
+			FileStream convbinFile = new FileStream(tempPath + "convbin.exe", FileMode.OpenOrCreate);
 			for (int i = 0; i < manifestResourceStreamConvbinExe.Length; i++)
 			{
 				convbinFile.WriteByte((byte)manifestResourceStreamConvbinExe.ReadByte());
@@ -130,11 +130,11 @@ namespace OpenFileDialogueSample
 		/// derives the output path, decodes the log header, locks the controls and starts the
 		/// conversion on a worker thread.
 		/// </summary>
-		private void BrowseMultipleButton_Click(object sender, EventArgs e)
+		private void ConvertButton_Click(object sender, EventArgs e)
 		{
 			rentelix.backPos = 0;
 			rentelix.nextPos = 0;
-			rentelix.i = 0;
+			rentelix.segmentCount = 0;
 			rentelix.containsPpkMarkers = false;
 
 			string inputFileFullPath = this.textBox1.Text;
@@ -189,7 +189,7 @@ namespace OpenFileDialogueSample
 		{
 
 		}
-		delegate void SetTextCallback(bool visibility);
+		delegate void SetProgressBarVisibilityCallback(bool visibility);
 		/// <summary>
 		/// Restores the idle state of the form; called from the worker thread, it re-enters itself
 		/// on the UI thread through Invoke, because controls may only be changed on the thread that
@@ -199,7 +199,7 @@ namespace OpenFileDialogueSample
 		{
 			if (progressBar1.InvokeRequired)
 			{
-				SetTextCallback d = new SetTextCallback(SetProgressBarVisibility);
+				SetProgressBarVisibilityCallback d = new SetProgressBarVisibilityCallback(SetProgressBarVisibility);
 				this.Invoke(d, new object[] { visibility });
 			}
 			else
@@ -247,8 +247,8 @@ namespace OpenFileDialogueSample
 					{
 						if (bytes[to] == '>')
 						{
-							// pStr runs from the '<' up to but not including the '>'.
-							string pStr = Encoding.ASCII.GetString(bytes, b, (to - b));
+							// tagText runs from the '<' up to but not including the '>'.
+							string tagText = Encoding.ASCII.GetString(bytes, b, (to - b));
 							SplittedRawFileInfo splittedRawFileInfo = null;
 
 							backPos = b - 1;
@@ -258,31 +258,31 @@ namespace OpenFileDialogueSample
 							// offsets 100 to 499.
 							if (rentelix.nextPos != 0)
 							{
-								rentelix.i++;
-								string a = System.IO.Path.GetTempPath() + rentelix.i.ToString() + ".tmp";
-								GnssUtils.ByteArrayToFile(a, bytes, rentelix.nextPos, (rentelix.backPos - rentelix.nextPos + 1));
+								rentelix.segmentCount++;
+								string segmentFileName = System.IO.Path.GetTempPath() + rentelix.segmentCount.ToString() + ".tmp";
+								GnssUtils.ByteArrayToFile(segmentFileName, bytes, rentelix.nextPos, (rentelix.backPos - rentelix.nextPos + 1));
 
 								splittedRawFileInfo = new SplittedRawFileInfo();
-								splittedRawFileInfo.rawFileName = a;
-								splittedRawFileInfo.id = rentelix.i;
+								splittedRawFileInfo.rawFileName = segmentFileName;
+								splittedRawFileInfo.id = rentelix.segmentCount;
 								splittedRawFileInfo.recordType = 2;
 								rentelix.splittedRawFileInfoHolder.splited_raw_files.Add(splittedRawFileInfo);
 							}
 
 							// A start tag only updates cRayStrInfo; the segment just written,
 							// which ended at this tag, stays type 2.
-							if (pStr.StartsWith("<RAYSTR") || pStr.StartsWith("<HROSTR"))
+							if (tagText.StartsWith("<RAYSTR") || tagText.StartsWith("<HROSTR"))
 							{
-								rentelix.cRayStrInfo = GnssUtils.decodeRayStr(pStr, b, to);
+								rentelix.cRayStrInfo = GnssUtils.decodeRayStr(tagText, b, to);
 							}
 
 							// A stop tag turns the segment just written, the one since the
 							// previous tag, into a type 1 record holding the start tag's point
 							// data and this stop tag's position; a stop tag that comes first has
 							// no such segment.
-							if (pStr.StartsWith("<RAYSTP") || pStr.StartsWith("<HROSTP"))
+							if (tagText.StartsWith("<RAYSTP") || tagText.StartsWith("<HROSTP"))
 							{
-								rentelix.cRayStpInfo = GnssUtils.decodeRayStp(pStr, b, to);
+								rentelix.cRayStpInfo = GnssUtils.decodeRayStp(tagText, b, to);
 								if (splittedRawFileInfo != null)
 								{
 									splittedRawFileInfo.recordType = 1;
@@ -317,10 +317,8 @@ namespace OpenFileDialogueSample
 
 			byte[] bytes = File.ReadAllBytes(inputFileFullPath);
 			int pos = 0;
-			int lastPos = 0;
 			while ((pos = rentelix.GetRayBreak(pos, bytes)) > -1)
 			{
-				lastPos = pos;
 				pos += 50;
 			}
 
@@ -411,7 +409,7 @@ namespace OpenFileDialogueSample
 			resources.ApplyResources(this.ConvertButton, "ConvertButton");
 			this.ConvertButton.Name = "ConvertButton";
 			this.ConvertButton.UseVisualStyleBackColor = true;
-			this.ConvertButton.Click += new System.EventHandler(this.BrowseMultipleButton_Click);
+			this.ConvertButton.Click += new System.EventHandler(this.ConvertButton_Click);
 			// 
 			// textBox1
 			// 

@@ -21,7 +21,7 @@ public class GetRayBreakTests
 	private static SplittedRawFileInfoHolder StartScan()
 	{
 		SetScanState("nextPos", 0);
-		SetScanState("i", 0);
+		SetScanState("segmentCount", 0);
 		SplittedRawFileInfoHolder holder = new SplittedRawFileInfoHolder { splited_raw_files = new List<SplittedRawFileInfo>() };
 		SetScanState("splittedRawFileInfoHolder", holder);
 		return holder;
