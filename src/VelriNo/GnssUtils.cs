@@ -90,10 +90,10 @@ namespace VelriNo
             return rayStrInfo;
         }
 
-        public static RayStpInfo decodeRayStp(string raystr, int startPos, int lineEndPos)
+        public static RayStpInfo decodeRayStp(string raystp, int startPos, int lineEndPos)
         {
             RayStpInfo rayStpInfo = new RayStpInfo();
-            string[] words = raystr.Split(',');
+            string[] words = raystp.Split(',');
             foreach (string word in words)
             {
                 if (word.Contains("lat:"))
@@ -241,7 +241,7 @@ namespace VelriNo
                         "S    8 C1C L1C D1C S1C C5Q L5Q D5Q S5Q                      SYS / # / OBS TYPES",
                         "J   12 C2X L2X D2X S2X C5Q L5Q D5Q S5Q C1C L1C D1C S1C      SYS / # / OBS TYPES",
                        GnssUtils.ToFixedString("  " +  splittedRawFileInfoHolder.firstObsTime +  "GPS", 60, ' ') + "TIME OF FIRST OBS",
-                       GnssUtils.ToFixedString("  " + splittedRawFileInfoHolder.lastObsTim + "GPS", 60, ' ') + "TIME OF LAST OBS",
+                       GnssUtils.ToFixedString("  " + splittedRawFileInfoHolder.lastObsTime + "GPS", 60, ' ') + "TIME OF LAST OBS",
                        "G L1C  0.00000                                              SYS / PHASE SHIFT",
                        "G L2Y  0.00000                                              SYS / PHASE SHIFT",
                        "G L2X -0.25000                                              SYS / PHASE SHIFT",
@@ -307,7 +307,7 @@ namespace VelriNo
                         "E    8 C1B L1B D1B S1B C7Q L7Q D7Q S7Q                      SYS / # / OBS TYPES",
                         "C    8 C1I L1I D1I S1I C7I L7I D7I S7I                      SYS / # / OBS TYPES",
                        GnssUtils.ToFixedString("  " +  splittedRawFileInfoHolder.firstObsTime +  "GPS", 60, ' ') + "TIME OF FIRST OBS",
-                       GnssUtils.ToFixedString("  " + splittedRawFileInfoHolder.lastObsTim + "GPS", 60, ' ') + "TIME OF LAST OBS",
+                       GnssUtils.ToFixedString("  " + splittedRawFileInfoHolder.lastObsTime + "GPS", 60, ' ') + "TIME OF LAST OBS",
                        "G                                                           SYS / PHASE SHIFT",
                        "R                                                           SYS / PHASE SHIFT",
                        "E                                                           SYS / PHASE SHIFT",
@@ -455,10 +455,8 @@ namespace VelriNo
 
 
 
-            string firstObsTime = GnssUtils.getFirstObsTime(splittedRawFileInfoHolder.splited_raw_files);
-            string lastObsTime = GnssUtils.getLastObsTime(splittedRawFileInfoHolder.splited_raw_files);
-            splittedRawFileInfoHolder.firstObsTime = firstObsTime;
-            splittedRawFileInfoHolder.lastObsTim = lastObsTime;
+            splittedRawFileInfoHolder.firstObsTime = GnssUtils.getFirstObsTime(splittedRawFileInfoHolder.splited_raw_files);
+            splittedRawFileInfoHolder.lastObsTime = GnssUtils.getLastObsTime(splittedRawFileInfoHolder.splited_raw_files);
             using (StreamWriter tw = new StreamWriter(GnssUtils.getOutPutFileNameFullPath(splittedRawFileInfoHolder), false))
             {
 
@@ -514,10 +512,10 @@ namespace VelriNo
             if (startIndex + length > array.Length)
                 throw new ArgumentOutOfRangeException("length");
 
-            var targetArray2 = new T[array.Length - length];
-            Array.Copy(array, 0, targetArray2, 0, startIndex);
-            Array.Copy(array, startIndex + length, targetArray2, startIndex, array.Length - startIndex - length);
-            return targetArray2;
+            var targetArray = new T[array.Length - length];
+            Array.Copy(array, 0, targetArray, 0, startIndex);
+            Array.Copy(array, startIndex + length, targetArray, startIndex, array.Length - startIndex - length);
+            return targetArray;
         }
 
         public static bool ByteArrayToFile(string fileName, byte[] byteArray, int offset, int len)

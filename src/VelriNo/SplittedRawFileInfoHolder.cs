@@ -12,7 +12,7 @@ namespace VelriNo
 		public RawDataInfo rawDataInfo { get; set; }
 
 		public string firstObsTime { get; set; }
-		public string lastObsTim { get; set; }
+		public string lastObsTime { get; set; }
 		public string sourceFileFullPath { get; set; }
 		public string convertedFileFullPath { get; set; }
 	}
