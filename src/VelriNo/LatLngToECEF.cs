@@ -22,7 +22,7 @@ namespace VelriNo
 		private void WGS84()
 		{
 			/* Origin = Meters */
-			equatorial_radius = 6378137.0;
+			equatorial_radius = GnssUtils.RE_WGS84;
 
 			inverse_flattening = 298.257223563;
 
